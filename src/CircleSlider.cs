@@ -1,4 +1,3 @@
-using PixelInternalAPI.Classes;
 using UnityEngine;
 using UnityEngine.UI;
 

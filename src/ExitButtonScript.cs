@@ -1,4 +1,3 @@
-using Descension;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

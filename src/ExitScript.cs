@@ -1,5 +1,3 @@
-using NewMath;
-using PixelInternalAPI.Classes;
 using UnityEngine;
 using UnityEngine.Diagnostics;
 using UnityEngine.SceneManagement;

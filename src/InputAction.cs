@@ -1,0 +1,7 @@
+public enum InputAction
+{
+    Jump,
+    LookBehind,
+    Interact,
+    PauseOrCancel
+}

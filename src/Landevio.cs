@@ -1,0 +1,36 @@
+using UnityEngine;
+using UnityEngine.AI;
+
+public static class Landevio
+{
+    /// <summary>
+    /// T on the first object with the tag, or null when there is no such object or component.
+    /// </summary>
+    public static T GetComponentByTag<T>(string tag) where T : Component
+    {
+        GameObject obj = GameObject.FindWithTag(tag);
+        return obj != null ? obj.GetComponent<T>() : null;
+    }
+
+    /// <summary>
+    /// Lowers value by deltaTime × speed, not below 0, and returns the new value.
+    /// </summary>
+    public static float CountdownWithDeltaTime(ref float value, float speed)
+    {
+        value = Mathf.Max(0f, value - Time.deltaTime * speed);
+        return value;
+    }
+
+    public static bool RaycastFromPosition(Vector3 origin, Vector3 direction, out RaycastHit hit, QueryTriggerInteraction queryTriggerInteraction)
+    {
+        return Physics.Raycast(origin, direction, out hit, Mathf.Infinity, Physics.DefaultRaycastLayers, queryTriggerInteraction);
+    }
+
+    /// <summary>
+    /// True for an active, enabled agent that stands on the NavMesh.
+    /// </summary>
+    public static bool IsReadyToMove(NavMeshAgent agent)
+    {
+        return agent != null && agent.isActiveAndEnabled && agent.isOnNavMesh;
+    }
+}

@@ -1,0 +1,7 @@
+public enum LocationType
+{
+    Default,
+    Hall,
+    Room,
+    Present
+}

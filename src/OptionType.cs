@@ -1,0 +1,6 @@
+public enum OptionType
+{
+    Slider,
+    Toggle,
+    Dropdown
+}
