@@ -19,6 +19,12 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // Cleared objects count as destroyed, so statics that kept them read as null.
+            foreach (GameObject go in Object.sceneObjects)
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             Object.sceneObjects.Clear();
             Object.pendingDestroy.Clear();
             Object.timedDestroy.Clear();
