@@ -31,7 +31,6 @@ public class HudTests : HostTest
     [Fact]
     public void C1_CaptionManagerSpawnsPlacedScaledTimedCaptions()
     {
-        CaptionManager.Instance = null; // the last test's scene is gone
         Camera cam = MainCamera();
         Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
         GameObject template = CaptionTemplate<CaptionController>();
