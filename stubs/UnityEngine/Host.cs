@@ -39,12 +39,22 @@ namespace UnityEngine
             fixedAccumulator = 0f;
         }
 
-        // Every [RuntimeInitializeOnLoadMethod] of the loaded assemblies, SubsystemRegistration first.
+        // Every [RuntimeInitializeOnLoadMethod] of the loaded script assemblies, SubsystemRegistration first.
         public static void Boot()
         {
             var calls = new List<(RuntimeInitializeLoadType when, MethodInfo method)>();
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            // The script assemblies (those built against the engine), loaded as Unity loads them before the first
+            // scene: the loaded ones and what they reference. Others may hold attributes that do not load.
+            string engine = typeof(Host).Assembly.GetName().Name;
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            while (queue.Count > 0)
             {
+                Assembly a = queue.Dequeue();
+                AssemblyName[] refs = a.GetReferencedAssemblies();
+                if (!seen.Add(a.FullName) || (a.GetName().Name != engine && !refs.Any(n => n.Name == engine))) continue;
+                foreach (AssemblyName n in refs)
+                    try { queue.Enqueue(Assembly.Load(n)); } catch (Exception e) when (e is System.IO.IOException || e is BadImageFormatException) { }
                 Type[] types;
                 try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (Type t in types)
