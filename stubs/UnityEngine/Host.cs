@@ -45,6 +45,8 @@ namespace UnityEngine
             var calls = new List<(RuntimeInitializeLoadType when, MethodInfo method)>();
             foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
+                // Only assemblies built against the engine can hold the attribute; others may not even load their attributes.
+                if (a != typeof(Host).Assembly && !a.GetReferencedAssemblies().Any(r => r.Name == typeof(Host).Assembly.GetName().Name)) continue;
                 Type[] types;
                 try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
                 foreach (Type t in types)
