@@ -23,10 +23,10 @@ public class PlayerScript : MonoBehaviour
     // The speeds and isCrouching are found by name through reflection (traps, the neighbor, the
     // boss fight), so their names and types must stay as they are.
     [SerializeField]
-    private float walkSpeed = 10f;
+    private float walkSpeed = 16.5f;
 
     [SerializeField]
-    private float runSpeed = 16f;
+    private float runSpeed = 27.68f;
 
     private bool isCrouching;
 

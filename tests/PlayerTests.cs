@@ -5,7 +5,7 @@ using Xunit;
 public class PlayerTests : HostTest
 {
     static PlayerScript Player(System.Action<PlayerScript> setup = null) =>
-        Spawn<PlayerScript>("Player", p => { p.tag = "Player"; setup?.Invoke(p); }, typeof(CharacterController));
+        Spawn<PlayerScript>("Player", p => { p.tag = "Player"; Set(p, "walkSpeed", 10f); Set(p, "runSpeed", 16f); setup?.Invoke(p); }, typeof(CharacterController));
 
     static T Cam<T>(Vector3 pos, System.Action<T> setup = null) where T : Component =>
         Spawn<T>("Camera", c => { c.tag = "MainCamera"; c.transform.position = pos; setup?.Invoke(c); }, typeof(Camera));
