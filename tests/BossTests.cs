@@ -7,8 +7,8 @@ using Xunit;
 
 public class BossTests : HostTest
 {
-    // As the game starts (BalloonScript.Init): the shared "carrying a balloon" flag is cleared.
-    public BossTests() => BalloonScript.isPlayerCarryingABalloon = false;
+    // As the game starts: BalloonScript.Init clears the shared "carrying a balloon" flag.
+    public BossTests() => Host.Boot();
 
     static PlayerScript Player(Vector3 at, bool eye = false)
     {
