@@ -19,6 +19,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // The emptied scene's objects read as destroyed (null), as a script's static reference sees them.
+            foreach (GameObject go in Object.sceneObjects) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
             Object.sceneObjects.Clear();
             Object.pendingDestroy.Clear();
             Object.timedDestroy.Clear();
