@@ -74,7 +74,7 @@ void Play(float seconds)
 
 Play(0.1f);
 Host.Press(KeyCode.W);       // walk to null
-Play(1.4f);
+while (player.transform.position.z < 14.5f) Play(Host.FrameTime);
 Host.Release(KeyCode.W);
 Play(0.5f);
 Host.Tap(KeyCode.Mouse0);    // the power button, within reach
