@@ -145,7 +145,10 @@ namespace UnityEngine
     // What Unity's serializer does for a scene: fresh defaults and Instantiate's copy.
     internal static class Serialization
     {
-        internal static IEnumerable<FieldInfo> SerializedFields(Type type)
+        static readonly Dictionary<Type, FieldInfo[]> fieldsOf = new Dictionary<Type, FieldInfo[]>();
+        internal static IEnumerable<FieldInfo> SerializedFields(Type type) =>
+            fieldsOf.TryGetValue(type, out FieldInfo[] found) ? found : fieldsOf[type] = ScanFields(type).ToArray();
+        static IEnumerable<FieldInfo> ScanFields(Type type)
         {
             for (Type t = type; t != null && t != typeof(Object) && t != typeof(object); t = t.BaseType)
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
