@@ -16,19 +16,13 @@ namespace UnityEngine
         public bool CompareTag(string t) => gameObject.CompareTag(t);
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public Component GetComponent(string type) => gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => gameObject.GetComponentInParent<T>(includeInactive);
         public Component GetComponentInParent(Type type, bool includeInactive = false) => gameObject.GetComponentInParent(type, includeInactive);
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject.SendMessage(methodName, value, options);
-        public void SendMessage(string methodName, SendMessageOptions options) => gameObject.SendMessage(methodName, options);
 
         // Host hooks: frame step 4 (navigation) and step 6 (audio, video and animator time).
         internal virtual void HostNavStep(float deltaTime) { }
@@ -81,8 +75,6 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static readonly List<Invocation> invocations = new List<Invocation>();
 
-        public bool useGUILayout { get; set; } = true;
-
         internal static MethodInfo FindMethod(Type type, string name)
         {
             if (methods.TryGetValue((type, name), out MethodInfo m)) return m;
@@ -91,8 +83,6 @@ namespace UnityEngine
                     .Where(x => x.Name == name && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
             return methods[(type, name)] = m;
         }
-
-        internal bool HasMessage(string name) => FindMethod(GetType(), name) != null;
 
         internal bool Message(string name, object[] args = null)
         {
@@ -133,20 +123,13 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine((IEnumerator)FindMethod(GetType(), methodName).Invoke(this, null));
 
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-        public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in coroutines.Where(c => c.routine == routine).ToArray()) c.Stop(); }
         public void StopAllCoroutines() { foreach (Coroutine c in coroutines.Where(c => c.owner == this).ToArray()) c.Stop(); }
 
         public void Invoke(string methodName, float time) => invocations.Add(new Invocation { owner = this, method = methodName, at = Time.time + time, rate = -1f });
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => invocations.Add(new Invocation { owner = this, method = methodName, at = Time.time + time, rate = repeatRate });
         public void CancelInvoke() => invocations.RemoveAll(i => i.owner == this);
         public void CancelInvoke(string methodName) => invocations.RemoveAll(i => i.owner == this && i.method == methodName);
-        public bool IsInvoking() => invocations.Any(i => i.owner == this);
-        public bool IsInvoking(string methodName) => invocations.Any(i => i.owner == this && i.method == methodName);
-
-        public static void print(object message) => Debug.Log(message);
 
         // Frame step 5: coroutines and Invoke resume.
         internal static void ResumeAll()
@@ -224,9 +207,6 @@ namespace UnityEngine
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {

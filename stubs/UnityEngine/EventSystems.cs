@@ -19,23 +19,12 @@ namespace UnityEngine.EventSystems
 
     public class BaseEventData
     {
-        readonly EventSystem system;
-        public BaseEventData(EventSystem eventSystem) { system = eventSystem; }
-        public GameObject selectedObject
-        {
-            get => EventSystem.Selected;
-            set { if (system) system.SetSelectedGameObject(value, this); else EventSystem.Select(value, this); }
-        }
+        public BaseEventData(EventSystem eventSystem) { }
     }
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
-        public InputButton button { get; set; }
-        public int clickCount { get; set; }
-        public GameObject pointerEnter { get; set; }
     }
 
     public class EventSystem : UIBehaviour
@@ -56,9 +45,6 @@ namespace UnityEngine.EventSystems
         internal static GameObject Selected => selected && Object.sceneObjects.Contains(selected) ? selected : null;
 
         public GameObject currentSelectedGameObject => Selected;
-        public bool alreadySelecting => selecting;
-        public void SetSelectedGameObject(GameObject selection) => Select(selection, new BaseEventData(this));
-        public void SetSelectedGameObject(GameObject selection, BaseEventData pointer) => Select(selection, pointer);
 
         // Deselect the old object, then select the new one, as Unity's EventSystem does.
         internal static void Select(GameObject selection, BaseEventData data)

@@ -10,11 +10,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     [Serializable]
-    public abstract class UnityEventBase
-    {
-        public void RemoveAllListeners() => ClearListeners();
-        internal abstract void ClearListeners();
-    }
+    public abstract class UnityEventBase { }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
@@ -23,7 +19,6 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
-        internal override void ClearListeners() => listeners.Clear();
     }
 
     [Serializable]
@@ -31,8 +26,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
-        internal override void ClearListeners() => listeners.Clear();
     }
 }

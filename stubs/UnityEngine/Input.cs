@@ -21,7 +21,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public TouchPhase phase { get; set; }
-        public Vector2 position { get; set; }
     }
 
     public static class Input
@@ -33,20 +32,15 @@ namespace UnityEngine
 
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
-        public static bool anyKey => held.Count > 0;
         public static bool anyKeyDown => down.Count > 0;
         public static int touchCount => touchList.Length;
-        public static Touch[] touches => (Touch[])touchList.Clone();
         public static Touch GetTouch(int index) => touchList[index];
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out float v) ? v : 0f;
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
 
         // Frame step 1: this frame's edges from what the host gave since the last frame.
         internal static void BeginFrame()

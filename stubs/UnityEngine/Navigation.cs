@@ -48,7 +48,7 @@ namespace UnityEngine.AI
     // and turns (about y, at angularSpeed) to face where it goes when updateRotation is on.
     public sealed class NavMeshAgent : Behaviour
     {
-        [SerializeField] float speedField = 3.5f, angularSpeedField = 120f, accelerationField = 8f, stoppingDistanceField;
+        [SerializeField] float speedField = 3.5f, angularSpeedField = 120f, stoppingDistanceField;
         [SerializeField] bool updatePositionField = true;
         [SerializeField] ObstacleAvoidanceType avoidance = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 
@@ -57,7 +57,6 @@ namespace UnityEngine.AI
 
         public float speed { get => speedField; set => speedField = value; }
         public float angularSpeed { get => angularSpeedField; set => angularSpeedField = value; }
-        public float acceleration { get => accelerationField; set => accelerationField = value; }
         public float stoppingDistance { get => stoppingDistanceField; set => stoppingDistanceField = value; }
         public ObstacleAvoidanceType obstacleAvoidanceType { get => avoidance; set => avoidance = value; }
         public bool updateRotation { get; set; } = true;
@@ -119,8 +118,6 @@ namespace UnityEngine.AI
             pathSet = true;
             return true;
         }
-
-        public void ResetPath() => pathSet = false;
 
         public bool Warp(Vector3 newPosition)
         {

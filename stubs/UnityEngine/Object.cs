@@ -24,7 +24,6 @@ namespace UnityEngine
             get => this is Component c && c.gameObject != null ? c.gameObject.objName : objName;
             set { if (this is Component c && c.gameObject != null) c.gameObject.objName = value ?? ""; else objName = value ?? ""; }
         }
-        public HideFlags hideFlags { get; set; }
 
         public int GetInstanceID() => id;
         public override int GetHashCode() => id;
@@ -48,7 +47,6 @@ namespace UnityEngine
             if (t > 0f) timedDestroy.Add((obj, Time.time + t));
             else if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
         }
-        public static void DestroyImmediate(Object obj) => DestroyNow(obj);
 
         internal static void DestroyNow(Object obj)
         {
@@ -70,8 +68,6 @@ namespace UnityEngine
 
         // Find* in creation order; inactive objects only when asked.
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => Found(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Found(typeof(T), includeInactive).Cast<T>().ToArray();
@@ -97,15 +93,9 @@ namespace UnityEngine
             return all.OrderBy(o => o.id);
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, null, null, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, position, rotation, true);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, position, rotation, true);
-        public static Object Instantiate(Object original) => Clone(original, null, null, null, false);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, null, null, false);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, position, rotation, true);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, position, rotation, true);
 
         static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation, bool worldStays)
         {
@@ -139,8 +129,6 @@ namespace UnityEngine
                     f.SetValue(this, Serialization.CopyValue(f.GetValue(other), null));
         }
     }
-
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
 
     // What Unity's serializer does for a scene: fresh defaults and Instantiate's copy.
     internal static class Serialization

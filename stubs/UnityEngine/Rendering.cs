@@ -7,7 +7,6 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum LightType { Spot, Directional, Point, Area, Disc }
-    public enum LightShadows { None, Hard, Soft }
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
     [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
 
@@ -19,10 +18,6 @@ namespace UnityEngine
         public float y { get; set; }
         public float width { get; set; }
         public float height { get; set; }
-        public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-        public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-        public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-        public bool Contains(Vector2 p) => p.x >= Math.Min(x, x + width) && p.x < Math.Max(x, x + width) && p.y >= Math.Min(y, y + height) && p.y < Math.Max(y, y + height);
         public override string ToString() => "(x:" + x.ToString("F2") + ", y:" + y.ToString("F2") + ", width:" + width.ToString("F2") + ", height:" + height.ToString("F2") + ")";
     }
 
@@ -81,13 +76,8 @@ namespace UnityEngine
                 if (value != null) foreach (string p in value.properties) if (!values.ContainsKey(p)) values[p] = Shader.Default(p);
             }
         }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public bool HasProperty(string name) => shaderField != null && shaderField.properties.Contains(name);
-        public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Color c ? c : default;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public void SetTexture(string name, Texture value) => values[name] = value;
         public Texture GetTexture(string name) => values.TryGetValue(name, out object v) ? v as Texture : null;
     }
@@ -95,14 +85,8 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public bool isEmpty => values.Count == 0;
-        public void Clear() => values.Clear();
         public void SetColor(string name, Color value) => values[name] = value;
         public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Color c ? c : default;
-        public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void SetTexture(string name, Texture value) => values[name] = value;
-        public Texture GetTexture(string name) => values.TryGetValue(name, out object v) ? v as Texture : null;
 
         internal void CopyInto(MaterialPropertyBlock dest)
         {
@@ -186,16 +170,11 @@ namespace UnityEngine
         }
         public Material[] sharedMaterials { get => mats.ToArray(); set => mats = new List<Material>(value ?? new Material[0]); }
 
-        // Reading material(s) gives this renderer its own copies, once.
+        // Reading material gives this renderer its own copy, once.
         public Material material
         {
             get { Own(0); return sharedMaterial; }
             set => sharedMaterial = value;
-        }
-        public Material[] materials
-        {
-            get { for (int i = 0; i < mats.Count; i++) Own(i); return mats.ToArray(); }
-            set => sharedMaterials = value;
         }
         void Own(int i)
         {
@@ -259,15 +238,11 @@ namespace UnityEngine
         [field: SerializeField] public Color color { get; set; } = Color.white;
         [field: SerializeField] public float intensity { get; set; } = 1f;
         [field: SerializeField] public float range { get; set; } = 10f;
-        [field: SerializeField] public float spotAngle { get; set; } = 30f;
-        [field: SerializeField] public LightShadows shadows { get; set; }
     }
 
     public sealed class Camera : Behaviour
     {
         [field: SerializeField] public float fieldOfView { get; set; } = 60f;
-        [field: SerializeField] public float nearClipPlane { get; set; } = 0.3f;
-        [field: SerializeField] public float farClipPlane { get; set; } = 1000f;
         [field: SerializeField] public DepthTextureMode depthTextureMode { get; set; }
         public float aspect => Screen.height > 0 ? (float)Screen.width / Screen.height : 1f;
 

@@ -9,8 +9,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
     }
 }
 
@@ -22,8 +20,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded => true;
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
@@ -33,10 +29,8 @@ namespace UnityEngine.SceneManagement
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
         public static Scene GetActiveScene() => active;
-        public static int sceneCountInBuildSettings => Host.Scenes.Count;
 
         public static void LoadScene(string sceneName) => pending = (sceneName, new AsyncOperation());
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(Host.Scenes.Keys.ElementAtOrDefault(sceneBuildIndex) ?? sceneBuildIndex.ToString());
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             LoadScene(sceneName);
@@ -53,7 +47,6 @@ namespace UnityEngine.SceneManagement
                 if (go.transform.parent == null && !go.keptOnLoad) Object.DestroyNow(go);
             int index = Host.Scenes.Keys.ToList().IndexOf(sceneName);
             active = new Scene { name = sceneName, buildIndex = index };
-            Time.levelLoadTime = Time.time;
             if (Host.Scenes.TryGetValue(sceneName, out var build)) build?.Invoke();
             op.isDone = true;
             sceneLoaded?.Invoke(active, LoadSceneMode.Single);

@@ -20,11 +20,8 @@ namespace TMPro
     {
         [SerializeField] string m_text = "";
         [SerializeField] FontStyles m_fontStyle;
-        [SerializeField] float m_fontSize = 36f;
         public virtual string text { get => m_text; set => m_text = value ?? ""; }
         public FontStyles fontStyle { get => m_fontStyle; set => m_fontStyle = value; }
-        public float fontSize { get => m_fontSize; set => m_fontSize = value; }
-        public float alpha { get => color.a; set { Color c = color; c.a = value; color = c; } }
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -35,12 +32,9 @@ namespace TMPro
         public class OptionData
         {
             [SerializeField] string m_Text;
-            [SerializeField] Sprite m_Image;
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
             public string text { get => m_Text; set => m_Text = value; }
-            public Sprite image { get => m_Image; set => m_Image = value; }
         }
 
         [Serializable]
@@ -61,7 +55,6 @@ namespace TMPro
         public List<OptionData> options { get => m_Options.options; set { m_Options.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         // Like Unity's: without options the value stays; otherwise it is clamped to an option.
         void Set(int input, bool sendCallback)
@@ -79,9 +72,7 @@ namespace TMPro
             if (m_CaptionText) m_CaptionText.text = m_Value >= 0 && m_Value < options.Count ? options[m_Value].text ?? "" : "";
         }
 
-        public void AddOptions(List<OptionData> list) { options.AddRange(list); RefreshShownValue(); }
         public void AddOptions(List<string> list) { foreach (string s in list) options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> list) { foreach (Sprite s in list) options.Add(new OptionData(string.Empty, s)); RefreshShownValue(); }
         public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
     }
 }

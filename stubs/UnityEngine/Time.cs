@@ -10,8 +10,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
-        internal static float levelLoadTime;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : scaledDelta;
         public static float unscaledDeltaTime => unscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -30,7 +28,7 @@ namespace UnityEngine
 
         internal static void HostReset()
         {
-            time = unscaledTime = fixedTime = levelLoadTime = scaledDelta = unscaledDelta = 0f;
+            time = unscaledTime = fixedTime = scaledDelta = unscaledDelta = 0f;
             frameCount = 0;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;

@@ -43,8 +43,6 @@ namespace UnityEngine.Video
             if (time >= clipField.length) time = 0.0;
             playing = true;
         }
-        public void Pause() => playing = false;
-        public void Stop() { playing = false; time = 0.0; }
 
         internal override void HostAdvance(float deltaTime, float unscaledDeltaTime)
         {
