@@ -6,15 +6,20 @@ using System.Linq;
 
 namespace UnityEngine
 {
+    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
+
     public static class Application
     {
+        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool runInBackground { get; set; }
+        public static event Action quitting;
 
         public static void Quit()
         {
             Host.Quitted = true;
+            quitting?.Invoke();
         }
     }
 

@@ -152,6 +152,14 @@ namespace UnityEngine
         }
 
         // Collision and trigger messages: to every MonoBehaviour of the object.
+        public void SendMessage(string methodName, object value = null)
+        {
+            bool received = false;
+            foreach (Component c in components.ToArray())
+                if (c is MonoBehaviour m && !m.destroyed) received |= m.Message(methodName, value == null ? null : new[] { value });
+            if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+
         internal void Broadcast(string methodName, object arg)
         {
             foreach (Component c in components.ToArray())

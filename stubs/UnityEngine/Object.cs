@@ -68,6 +68,8 @@ namespace UnityEngine
 
         // Find* in creation order; inactive objects only when asked.
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
+        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
+        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => Found(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Found(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Found(typeof(T), includeInactive).Cast<T>().ToArray();
@@ -93,6 +95,11 @@ namespace UnityEngine
             return all.OrderBy(o => o.id);
         }
 
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null, null, false);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, null, null, worldPositionStays);
+        public static Object Instantiate(Object original) => Clone(original, null, null, null, false);
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, null, null, false);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, position, rotation, true);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null, null, false);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, position, rotation, true);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, position, rotation, true);
