@@ -25,6 +25,7 @@ public class ClickableTest : MonoBehaviour
             if (Sych.ScreenRaycastMatchesTag("Notebook", out RaycastHit hit, 10f) && hit.transform == transform)
             {
                 gameObject.SetActive(false);
+                FindObjectOfType<GameControllerScript>().CollectNotebook();
             }
         }
     }

@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -53,6 +54,9 @@ public class GameControllerScript : MonoBehaviour
     public int exitsReached;
     public bool finaleMode;
 
+    /// <summary>The notebook counter ("n/7") that the level's scripts read.</summary>
+    public TextMeshProUGUI notebookCount;
+
     public BaldiScript baldiScrpt;
     public AudioClip aud_NeedMore;
 
@@ -77,5 +81,15 @@ public class GameControllerScript : MonoBehaviour
     public void ExitReached()
     {
         exitsReached++;
+    }
+
+    public void CollectNotebook()
+    {
+        notebooks++;
+        notebookCount.text = notebooks + "/" + maxNotebooks;
+        if (notebooks >= maxNotebooks)
+        {
+            finaleMode = true;
+        }
     }
 }

@@ -223,6 +223,8 @@ public class PlayerTests : HostTest
     {
         Player();
         Cam<Camera>(new Vector3(0f, 1f, 0f));
+        var counter = new GameObject("Counter").AddComponent<TMPro.TextMeshProUGUI>();
+        var gc = Spawn<GameControllerScript>("GameController", g => g.notebookCount = counter);
         var book = Box("Notebook", "Notebook", new Vector3(0f, 1f, 11f), new Vector3(1f, 1f, 0.2f));
         book.AddComponent<ClickableTest>();
 
@@ -238,5 +240,14 @@ public class PlayerTests : HostTest
         Host.Tap(KeyCode.Mouse0);
         Host.Frame(2);
         Assert.False(book.activeSelf);
+        Assert.Equal((1, "1/7", false), (gc.notebooks, counter.text, gc.finaleMode));
+
+        gc.maxNotebooks = 2;
+        var second = Box("Notebook", "Notebook", new Vector3(0f, 1f, 6f), new Vector3(1f, 1f, 0.2f));
+        second.AddComponent<ClickableTest>();
+        Host.Tap(KeyCode.Mouse0);
+        Host.Frame(2);
+        Assert.False(second.activeSelf);
+        Assert.Equal((2, "2/2", true), (gc.notebooks, counter.text, gc.finaleMode));
     }
 }
