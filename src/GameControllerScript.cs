@@ -13,8 +13,8 @@ public class GameControllerScript : MonoBehaviour
         public bool gamePaused;
 
         /// <summary>
-        /// Optional; when assigned, it shows the pause menu on pause and its menu is hidden on
-        /// resume.
+        /// Optional; when assigned, it shows the pause menu on pause (pausing the playing audio,
+        /// which resume unpauses) and its menu is hidden on resume.
         /// </summary>
         public PauseMenuAnimation_Controller pauseMenuController;
 
@@ -34,6 +34,10 @@ public class GameControllerScript : MonoBehaviour
             gamePaused = false;
             Time.timeScale = 1f;
             AudioListener.pause = false;
+            foreach (AudioSource source in Object.FindObjectsOfType<AudioSource>())
+            {
+                source.UnPause();
+            }
             if (pauseMenuController != null && pauseMenuController.pauseMenu != null)
             {
                 pauseMenuController.pauseMenu.SetActive(false);

@@ -179,6 +179,7 @@ public class PlayerTests : HostTest
         Assert.False(gc.KF.gamePaused);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(menu.pauseMenu.activeSelf);
+        Assert.True(music.isPlaying);
     }
 
     [Fact]

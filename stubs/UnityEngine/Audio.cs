@@ -94,6 +94,7 @@ namespace UnityEngine
         }
 
         public void Pause() { if (mainOn || oneShots.Count > 0) paused = true; }
+        public void UnPause() => paused = false;
 
         // Unity stops a source when it is disabled or its object deactivated.
         internal override void OnHostDisable() => Stop();
