@@ -15,6 +15,7 @@ public class BasementTests : HostTest
 
     public BasementTests()
     {
+        // As the game starts: HN_PickupScript clears the held item and the pick-up cooldown.
         Host.Boot();
         Host.Log.Clear();
         Box("Floor", new Vector3(0f, -0.5f, 0f), new Vector3(200f, 1f, 200f));

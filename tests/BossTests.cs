@@ -88,7 +88,8 @@ public class BossTests : HostTest
     public void B1_BalloonsWanderBounceOffAWallAndRespawnAtTheBounds()
     {
         var room = new GameObject("Room1");
-        Box<BoxCollider>("Wall", new Vector3(4f, 2f, 0f), new Vector3(1f, 10f, 20f));
+        Host.NameLayer(8, "Wall");
+        Box<BoxCollider>("Wall", new Vector3(4f, 2f, 0f), new Vector3(1f, 10f, 20f)).gameObject.layer = 8;
         var bounds = Box<BoxCollider>("Bounds", new Vector3(-4.5f, 2f, 0f), new Vector3(1f, 10f, 40f), trigger: true);
         var b = Balloon("Balloon_3", new Vector3(0f, 2f, 0f), null, bounds);
         Host.Frame();

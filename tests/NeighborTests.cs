@@ -76,6 +76,7 @@ public class NeighborTests : HostTest
         Assert.False(catchScreen.activeSelf);
         Assert.Equal(n.patrolSpeed, agent.speed);
         Assert.True(agent.hasPath && Vector3.Distance(agent.destination, Vector3.zero) <= 30f);
+        Assert.True(n.transform.position != Vector3.zero && n.transform.position.y == 0f);   // walks on the floor
 
         n.Hear(new Vector3(10f, 0f, 0f));
         Host.Frame();
@@ -204,7 +205,6 @@ public class NeighborTests : HostTest
         tile.transform.position = new Vector3(0f, 0f, 16f);
         tile.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
         TileLightingCustomizer light = Spawn<TileLightingCustomizer>("Light", l => { l.transform.position = tile.transform.position; l.disableLight = true; l.mapDark = true; l.tileLayer = 1 << 8; });
-        Set(light, "lastRendererCheckTime", 0f); // a static that outlives Host.Reset's clock
         var activater = new GameObject("BasementActivater");
         activater.SetActive(false);
         var slots = new GameObject("ItemSlots");

@@ -45,6 +45,9 @@ namespace UnityEngine
             fixedAccumulator = 0f;
         }
 
+        // Names a user layer, as a project's settings do; the names outlive Reset.
+        public static void NameLayer(int layer, string name) => LayerMask.names[layer] = name;
+
         // Every [RuntimeInitializeOnLoadMethod] of the loaded script assemblies, SubsystemRegistration first.
         public static void Boot()
         {
@@ -79,11 +82,7 @@ namespace UnityEngine
             foreach (var call in calls.OrderBy(c => Order(c.when))) call.method.Invoke(null, null);
         }
 
-        public static void Run(float seconds)
-        {
-            float end = Time.unscaledTime + seconds - 1e-5f;
-            while (Time.unscaledTime < end) Frame();
-        }
+        public static void Run(float seconds) => Frame(Mathf.CeilToInt((seconds - 1e-5f) / FrameTime));
 
         public static void Frame(int count = 1)
         {
@@ -104,7 +103,7 @@ namespace UnityEngine
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.inFixedStep = true;
-                Time.fixedTime += Time.fixedDeltaTime;
+                Time.fixedClock += Time.fixedDeltaTime;
                 foreach (Behaviour b in LiveBehaviours())
                     if (b is MonoBehaviour m && m.isEnabledNow && m.started) m.Message("FixedUpdate");
                 Physics.HostStep(Time.fixedDeltaTime);

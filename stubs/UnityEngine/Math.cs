@@ -587,7 +587,7 @@ namespace UnityEngine
     [Serializable]
     public struct LayerMask
     {
-        // Layer names by index; the host fills the empty user layers.
+        // Layer names by index; the host names the empty user layers (Host.NameLayer).
         internal static readonly string[] names = CreateNames();
         static string[] CreateNames()
         {

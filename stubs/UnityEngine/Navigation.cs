@@ -44,8 +44,9 @@ namespace UnityEngine.AI
         }
     }
 
-    // Walks straight at `speed` toward its destination in frame step 4, stopping at stoppingDistance,
-    // and turns (about y, at angularSpeed) to face where it goes when updateRotation is on.
+    // Walks straight at `speed` toward its destination in frame step 4, in the horizontal plane at its
+    // height (the floor is flat where it stands), stopping at stoppingDistance, and turns (about y, at
+    // angularSpeed) to face where it goes when updateRotation is on.
     public sealed class NavMeshAgent : Behaviour
     {
         [SerializeField] float speedField = 3.5f, angularSpeedField = 120f, stoppingDistanceField;
@@ -96,13 +97,14 @@ namespace UnityEngine.AI
             set { currentVelocity = value; velocitySet = true; }
         }
 
-        // The straight-line distance left (0 without a path); within stoppingDistance, at most that.
+        // The straight-line distance left along the floor (0 without a path); within stoppingDistance,
+        // at most that.
         public float remainingDistance
         {
             get
             {
                 if (!pathSet) return 0f;
-                float d = Vector3.Distance(nextPosition, destinationPoint);
+                float d = Flat(destinationPoint - nextPosition).magnitude;
                 return d <= stoppingDistanceField + 1e-4f ? Mathf.Min(d, stoppingDistanceField) : d;
             }
         }
@@ -128,6 +130,8 @@ namespace UnityEngine.AI
             return true;
         }
 
+        static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0f, v.z);
+
         internal override void OnHostEnable() { if (!updatePositionField) simPosition = transform.position; }
 
         internal override void HostNavStep(float deltaTime)
@@ -137,15 +141,16 @@ namespace UnityEngine.AI
             if (velocitySet) { to = from + currentVelocity * deltaTime; velocitySet = false; }
             else if (pathSet && !isStopped)
             {
-                Vector3 offset = destinationPoint - from;
+                Vector3 offset = Flat(destinationPoint - from);
                 float left = offset.magnitude - stoppingDistanceField;
                 if (left > 0f) to = from + offset / offset.magnitude * Mathf.Min(speedField * deltaTime, left);
                 currentVelocity = (to - from) / deltaTime;
             }
             else currentVelocity = Vector3.zero;
 
+            to.y = from.y;
             if (updatePositionField) transform.position = to; else simPosition = to;
-            Vector3 flat = new Vector3(to.x - from.x, 0f, to.z - from.z);
+            Vector3 flat = Flat(to - from);
             if (updateRotation && flat.sqrMagnitude > 1e-10f)
                 transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(flat), angularSpeedField * deltaTime);
         }

@@ -5,15 +5,18 @@ namespace UnityEngine
     public static class Time
     {
         static float scaledDelta, unscaledDelta;
+        // Kept in double, as the clocks run on for the whole process.
+        static double scaledClock, unscaledClock;
+        internal static double fixedClock;
         internal static bool inFixedStep;
 
-        public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
+        public static float time => (float)scaledClock;
+        public static float unscaledTime => (float)unscaledClock;
         public static float realtimeSinceStartup => unscaledTime;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : scaledDelta;
         public static float unscaledDeltaTime => unscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
+        public static float fixedTime => (float)fixedClock;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
@@ -21,15 +24,15 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDelta = frameTime;
-            unscaledTime += frameTime;
+            unscaledClock += frameTime;
             scaledDelta = frameTime * timeScale;
-            time += scaledDelta;
+            scaledClock += scaledDelta;
         }
 
+        // The clocks run on, as Unity's never go back within a process.
         internal static void HostReset()
         {
-            time = unscaledTime = fixedTime = scaledDelta = unscaledDelta = 0f;
-            frameCount = 0;
+            scaledDelta = unscaledDelta = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             inFixedStep = false;
