@@ -110,7 +110,7 @@ public class RuleFreeZone : MonoBehaviour
         if ((transform.position - player.transform.position).magnitude >= 180f) outside = false;
         // Stamina rises only while at or below 100, so it can pass 100 by at most one frame's
         // increment.
-        if (outside && player.stamina <= 100f) player.stamina += player.staminaRise * Time.fixedDeltaTime;
+        if (outside && player.stamina <= 100f) player.stamina += player.staminaRise * Time.deltaTime;
     }
     private void OnTriggerExit(Collider other)
     {
@@ -125,13 +125,16 @@ public class Script : MonoBehaviour
 {
     private AudioSource audioDevice;
     private bool played = false;
+    private float playedTime = 0f;
     private void Start()
     {
         audioDevice = GetComponent<AudioSource>();
     }
     private void Update()
     {
-        if (played && !audioDevice.isPlaying && !AudioListener.pause && audioDevice.time < (audioDevice.clip.length - 0.1f) && !Application.isEditor)
+        // A stopped source reads time 0, so the last position seen while playing is what counts.
+        if (audioDevice.isPlaying) playedTime = audioDevice.time;
+        if (played && !audioDevice.isPlaying && !AudioListener.pause && playedTime < (audioDevice.clip.length - 0.1f) && !Application.isEditor)
         {
             Utils.ForceCrash(ForcedCrashCategory.Abort);
         }

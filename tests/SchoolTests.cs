@@ -326,6 +326,9 @@ public class SchoolTests : HostTest
         Visit(20, 10);
         float rested = ps.stamina;
         Assert.True(rested > 50);
+        Host.Frame(60); // one second in the zone gives staminaRise, at any frame rate
+        Assert.Equal(rested + ps.staminaRise, ps.stamina, 3);
+        rested = ps.stamina;
         Visit(-50, 5);
         Assert.Equal(rested, ps.stamina);
 
@@ -335,6 +338,8 @@ public class SchoolTests : HostTest
         Visit(-50);
         Visit(40);
         Assert.True(song.time > t);
+        Host.Run(3f); // played to its end: no abort
+        Assert.False(song.isPlaying);
 
         Visit(60);
         Assert.True(tutor.isPlaying);

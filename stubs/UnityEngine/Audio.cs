@@ -53,7 +53,7 @@ namespace UnityEngine
         public bool bypassEffects { get => bypassEffectsField; set => bypassEffectsField = value; }
         public bool bypassListenerEffects { get => bypassListenerEffectsField; set => bypassListenerEffectsField = value; }
 
-        // The play position of the clip (one-shots do not move it); it stays at the end when the clip ends.
+        // The play position of the clip (one-shots do not move it); it goes back to 0 when the clip ends.
         public float time
         {
             get => position;
@@ -110,7 +110,7 @@ namespace UnityEngine
             position += step;
             if (position < length) return;
             if (loopField && length > 0f) position %= length;
-            else { position = length; mainOn = false; }
+            else { position = 0f; mainOn = false; }
         }
     }
 }
