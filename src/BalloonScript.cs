@@ -105,20 +105,21 @@ public class BalloonScript : MonoBehaviour
     }
 
     /// <summary>
-    /// Same loop as GlobalPopSequence but hosted on this balloon. It is only used when the player
-    /// has no MonoBehaviour.
+    /// Same loop as GlobalPopSequence but hosted on this balloon, which pops last so its
+    /// destruction does not stop the loop. It is only used when the player has no MonoBehaviour.
     /// </summary>
     IEnumerator PopAllBalloonsSequentially()
     {
         BalloonScript[] allBalloons = FindObjectsOfType<BalloonScript>();
         for (int i = allBalloons.Length - 1; i >= 0; i--)
         {
-            if (allBalloons[i] != null && allBalloons[i].differentBalloon == this.differentBalloon)
+            if (allBalloons[i] != null && allBalloons[i] != this && allBalloons[i].differentBalloon == this.differentBalloon)
             {
                 allBalloons[i].PopAndPermanentlyDestroy();
                 yield return new WaitForSeconds(0.1f); // Stagger the pops
             }
         }
+        PopAndPermanentlyDestroy();
     }
 
     /// <summary>
@@ -155,8 +156,9 @@ public class BalloonScript : MonoBehaviour
             captionDuration = Aud_Pop.length;
         }
 
+        // Only a carried balloon frees the shared flag: one of the other group may be held.
+        if (isPickedUp) isPlayerCarryingABalloon = false;
         isPickedUp = false;
-        isPlayerCarryingABalloon = false;
 
         if (CaptionManager.Instance != null)
         {
@@ -313,6 +315,8 @@ public class BalloonScript : MonoBehaviour
         Collider[] colliders = Physics.OverlapSphere(transform.position, 1.5f);
         foreach (Collider c in colliders)
         {
+            // Its own collider gives no direction to push away from.
+            if (c.gameObject == gameObject) continue;
             // NameToLayer returns -1 for a missing layer, so a missing layer name never matches.
             if (c.gameObject.layer == LayerMask.NameToLayer("Wall") || c.gameObject.layer == LayerMask.NameToLayer("Default"))
             {

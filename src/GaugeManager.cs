@@ -103,6 +103,9 @@ public class GaugeManager : MonoBehaviour
 
         // Negative input is mirrored, so -3 ticks for 3 seconds.
         time = Mathf.Abs(time);
+        // Keyed by the name the slider gets, so a repeated call finds it.
+        if (gaugeName == "")
+            gaugeName = "Unnamed Gauge";
 
         try
         {

@@ -30,6 +30,7 @@ public class HN_RifleMechanic : MonoBehaviour
     private bool isReloading = false;
 
     private Vector3 originalCamLocalPos;
+    private Coroutine cameraShake;
 
     public string[] Placeholder;
 
@@ -99,7 +100,9 @@ public class HN_RifleMechanic : MonoBehaviour
 
         if (cameraToShake != null)
         {
-            StartCoroutine(CameraShakeRoutine());
+            // A shake still running is stopped and its rest position put back before the next one reads it.
+            if (cameraShake != null) { StopCoroutine(cameraShake); cameraToShake.transform.localPosition = originalCamLocalPos; }
+            cameraShake = StartCoroutine(CameraShakeRoutine());
         }
 
         if (Ammo <= 0)
@@ -208,5 +211,6 @@ public class HN_RifleMechanic : MonoBehaviour
         }
 
         cameraToShake.transform.localPosition = originalCamLocalPos;
+        cameraShake = null;
     }
 }

@@ -483,9 +483,8 @@ public class Neighbor_AI : MonoBehaviour
             {
                 Quaternion targetRot;
 
-                // A nonzero x or z enables the override. A y-only override such as (0, 90, 0) is
-                // ignored.
-                if (rotationOffsetOverride.x != 0f || rotationOffsetOverride.z != 0f)
+                // Any nonzero override, a y-only one such as (0, 90, 0) too, enables it.
+                if (rotationOffsetOverride != Vector3.zero)
                 {
                     targetRot = Quaternion.Euler(rotationOffsetOverride);
                 }

@@ -71,6 +71,7 @@ public class ProjectileManager : MonoBehaviour
     private static bool playerHasWeapon = false;
     private static bool bossLoopActive = false;
     private static bool isBossStunned = false;
+    private static int lastStun = 0;
 
     void Start()
     {
@@ -316,8 +317,11 @@ public class ProjectileManager : MonoBehaviour
         foreach (ProjectileManager p in allProjectiles)
         {
             p.isLockedDown = false;
+            if (p.isAttached) p.transform.SetParent(null);
+            p.isAttached = false;
             p.ResetToOriginalPosition();
         }
+        playerHasWeapon = false;
     }
 
     void SetInitialChaseSpeeds()
@@ -439,6 +443,7 @@ public class ProjectileManager : MonoBehaviour
         }
 
         Rigidbody rb = nullGameObject.GetComponent<Rigidbody>();
+        bool wasKinematic = rb != null && rb.isKinematic;
         if (rb != null)
         {
             rb.velocity = Vector3.zero;
@@ -469,6 +474,7 @@ public class ProjectileManager : MonoBehaviour
         }
 
         isBossStunned = true;
+        int stun = ++lastStun;
 
         if (nullCollider != null)
         {
@@ -504,6 +510,8 @@ public class ProjectileManager : MonoBehaviour
             }
         }
         
+        // A later hit's stun holds the boss until it ends; the scripts paused here come back after it.
+        while (stun != lastStun && isBossStunned) yield return null;
         isBossStunned = false;
 
         if (nullCollider != null)
@@ -513,7 +521,7 @@ public class ProjectileManager : MonoBehaviour
 
         if (rb != null)
         {
-            rb.isKinematic = false;
+            rb.isKinematic = wasKinematic;
         }
 
         foreach (MonoBehaviour script in scriptsToRestore)
@@ -627,8 +635,8 @@ public class ProjectileManager : MonoBehaviour
 
     void SetVisualsEnabled(bool isEnabled)
     {
-        // Renderers are cached in Start. Children added later are not toggled.
-        foreach (Renderer r in myRenderers)
+        // Renderers are cached in Start (looked up here when it has not run). Children added later are not toggled.
+        foreach (Renderer r in myRenderers ?? GetComponentsInChildren<Renderer>(true))
         {
             if (r != null)
             {

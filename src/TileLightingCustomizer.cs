@@ -37,6 +37,7 @@ public class TileLightingCustomizer : MonoBehaviour
     /// RestoreAllOriginalMaterials can put them back; it empties the dictionary after restoring.
     /// </summary>
     private Dictionary<Renderer, Material[]> originalMaterials = new Dictionary<Renderer, Material[]>();
+    private List<Material> materialCopies = new List<Material>();
     
     /// <summary>
     /// These statics are shared by every instance. One UpdateTileLighting call recolours all tiles
@@ -79,7 +80,7 @@ public class TileLightingCustomizer : MonoBehaviour
     private void Update()
     {
         // Counts the scene's renderers at most every 0.5 s of real time. A changed count means
-        // renderers were added or removed, so the caches are rebuilt.
+        // renderers were added or removed, so every controller's cache is rebuilt.
         if (Time.realtimeSinceStartup - lastRendererCheckTime > 0.5f)
         {
             lastRendererCheckTime = Time.realtimeSinceStartup;
@@ -87,6 +88,7 @@ public class TileLightingCustomizer : MonoBehaviour
             if (currentCount != globalSceneRendererCount)
             {
                 globalSceneRendererCount = currentCount;
+                foreach (TileLightingCustomizer ctrl in FindObjectsOfType<TileLightingCustomizer>()) ctrl.needsRecache = true;
                 forceFrameUpdate = true;
                 UpdateTileLighting(true); 
             }
@@ -201,6 +203,7 @@ public class TileLightingCustomizer : MonoBehaviour
                         {
                             newMats[i] = new Material(mats[i]);
                             newMats[i].shader = targetShader;
+                            materialCopies.Add(newMats[i]);
                             
                             // Carries the texture across: URP Lit reads _BaseMap, the built-in
                             // shaders read _MainTex.
@@ -392,6 +395,9 @@ public class TileLightingCustomizer : MonoBehaviour
             }
         }
         originalMaterials.Clear();
+        // The copies are no longer on any renderer.
+        foreach (Material m in materialCopies) DestroyImmediate(m);
+        materialCopies.Clear();
     }
 
     /// <summary>

@@ -370,5 +370,6 @@ public class BasementTests : HostTest
         Assert.Equal(20.75f, neighbor.patrolSpeed);
         Assert.Equal(22.37f, neighbor.awarenessSpeed);
         Assert.Equal(25.6f, neighbor.chaseSpeed);
+        Assert.Equal(new Vector3(0f, 0.5f, 0f), Camera.main.transform.localPosition); // back at rest after overlapping shakes
     }
 }

@@ -230,6 +230,7 @@ public class BossTests : HostTest
         var ps = Arena(30f, true, 100, out PlayerScript player, out NullChaseBoss boss);
         var p = ps[0];
         var agent = boss.GetComponent<NavMeshAgent>();
+        Off("Spare").AddComponent<ProjectileManager>(); // never started: the intro hit still locks it
         Throw(p);
         Until(() => !p.GetComponent<SpriteRenderer>().enabled);
         Host.Run(0.9f);
@@ -254,6 +255,25 @@ public class BossTests : HostTest
         Assert.Equal(17f + 4.57f, agent.speed, 3);
 
         Until(() => SceneManager.GetActiveScene().name == "Caught");
+    }
+
+    [Fact]
+    public void B4_HitDuringTheStunKeepsNullStunnedUntilTheLastStunEnds()
+    {
+        var ps = Arena(6f, false, 100, out PlayerScript player, out NullChaseBoss boss);
+        var rb = boss.gameObject.AddComponent<Rigidbody>();
+        rb.isKinematic = true;
+        Throw(ps[0]);
+        Until(() => !ps[0].GetComponent<SpriteRenderer>().enabled);
+        ps[1].transform.position = player.transform.position;
+        Throw(ps[1]);
+        Until(() => !ps[1].GetComponent<SpriteRenderer>().enabled);
+        Host.Run(0.4f); // the first stun is over, the second is not
+        Assert.False(boss.enabled);
+        Assert.True(boss.GetComponent<NavMeshAgent>().isStopped);
+        Host.Run(0.3f);
+        Assert.True(boss.enabled);
+        Assert.True(rb.isKinematic);
     }
 
     [Fact]

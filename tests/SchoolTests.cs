@@ -226,7 +226,7 @@ public class SchoolTests : HostTest
         row[1].sharedMaterial = unlit;
 
         var lamp = Spawn<TileLightingCustomizer>("Lamp", c => c.tileLayer = 1 << 9);
-        Spawn<TileLightingCustomizer>("Dark", c => { c.tileLayer = 1 << 9; c.isDarkLight = true; c.tileRange = 1; c.transform.position = new Vector3(20, 0, 0); });
+        var darkLight = Spawn<TileLightingCustomizer>("Dark", c => { c.tileLayer = 1 << 9; c.isDarkLight = true; c.tileRange = 1; c.transform.position = new Vector3(20, 0, 0); });
         Host.Frame();
 
         Color Tint(Renderer r) { var b = new MaterialPropertyBlock(); r.GetPropertyBlock(b, 0); return b.GetColor("_BaseColor"); }
@@ -240,6 +240,15 @@ public class SchoolTests : HostTest
         Assert.NotSame(unlit, copy);
         Assert.Equal("Universal Render Pipeline/Lit", copy.shader.name);
         Assert.Same(tex, copy.GetTexture("_BaseMap"));
+
+        // A tile added later is found by every light: the one that did not see the count change too.
+        Renderer late = Tile(40);
+        Host.Run(0.6f);
+        darkLight.transform.position = new Vector3(40, 0, 0);
+        Host.Frame();
+        Near(Color.black, Tint(late));
+        darkLight.transform.position = new Vector3(20, 0, 0);
+        Assert.False(copy); // the recache dropped the old copy
 
         Color night = new Color(0.1f, 0.1f, 0.2f, 1f);
         lamp.mapDark = true;

@@ -48,6 +48,8 @@ namespace UnityEngine
             else if (!pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
         }
 
+        public static void DestroyImmediate(Object obj) => DestroyNow(obj);
+
         internal static void DestroyNow(Object obj)
         {
             if (!Alive(obj)) return;
