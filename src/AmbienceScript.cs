@@ -22,8 +22,8 @@ public class AmbienceScript : MonoBehaviour
         {
             // Moves the emitter so the sound comes from aiLocation.
             transform.position = aiLocation.position;
-            int location = Random.Range(0, sounds.Length);
-            audioDevice.PlayOneShot(sounds[location]);
+            int soundIndex = Random.Range(0, sounds.Length);
+            audioDevice.PlayOneShot(sounds[soundIndex]);
         }
     }
 }

@@ -134,8 +134,7 @@ public class CaptionController : MonoBehaviour
             return;
         }
 
-        Vector2 targetAnchorPos = GetTargetAnchorPosition();
-        currentAnchorPos = targetAnchorPos;
+        currentAnchorPos = GetTargetAnchorPosition();
 
         rectTransform.anchorMin = currentAnchorPos;
         rectTransform.anchorMax = currentAnchorPos;

@@ -107,8 +107,7 @@ public class CaptionControllerImproved : MonoBehaviour
             }
         }
 
-        Vector2 targetAnchorPos = GetTargetAnchorPosition();
-        currentAnchorPos = targetAnchorPos;
+        currentAnchorPos = GetTargetAnchorPosition();
 
         rectTransform.anchorMin = currentAnchorPos;
         rectTransform.anchorMax = currentAnchorPos;

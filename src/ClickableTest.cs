@@ -8,11 +8,11 @@ public class ClickableTest : MonoBehaviour
     
     private void Start()
     {
-        GameObject temp = GameObject.FindGameObjectWithTag("Player");
+        GameObject playerObject = GameObject.FindGameObjectWithTag("Player");
         
-        if (temp != null)
+        if (playerObject != null)
         {
-            player = temp.transform;
+            player = playerObject.transform;
         }
     }
     

@@ -25,10 +25,10 @@ public class DoorScript : MonoBehaviour
 
     private void Start()
     {
-        GameObject temp = GameObject.FindGameObjectWithTag("Player");
-        if (temp != null)
+        GameObject playerObject = GameObject.FindGameObjectWithTag("Player");
+        if (playerObject != null)
         {
-            player = temp.transform;
+            player = playerObject.transform;
         }
     }
 

@@ -47,12 +47,12 @@ public class FirstPrizeSpriteScript : MonoBehaviour
         Vector3 directionToCamera = cameraTransform.position - bodyTransform.position;
 
         // Calculate angle (in degrees) between 0-360, in 22.5 degree steps
-        float angleDegrees = 
+        float angleInSteps = 
             (Mathf.Repeat(Mathf.Atan2(directionToCamera.z, directionToCamera.x) * Mathf.Rad2Deg + bodyTransform.eulerAngles.y, 360f) / 22.5f);
 
         // The angle is wrapped to 0 to 360 and split into 22.5-degree sectors. For example, 350
         // gives 15.56, which rounds to 16 and wraps to 0 below.
-        int spriteIndex = Mathf.RoundToInt(angleDegrees);
+        int spriteIndex = Mathf.RoundToInt(angleInSteps);
         spriteIndex %= 16;
 
         if (spriteIndex < 0)

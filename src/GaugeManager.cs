@@ -69,21 +69,21 @@ public class GaugeManager : MonoBehaviour
         }
 
         string sliderNameFinal = HandleDuplicateName(sliderName);
-        var _sliderGameobj = Instantiate(sliderPref, transform);
+        var prefabSlider = Instantiate(sliderPref, transform);
         // The prefab's component is swapped for T: references are copied over, then only the
         // original component is destroyed, not the GameObject.
-        var _slider = _sliderGameobj.gameObject.AddComponent<T>();
-        _slider.CopyReferencesFrom(_sliderGameobj);
-        Destroy(_sliderGameobj);
+        var slider = prefabSlider.gameObject.AddComponent<T>();
+        slider.CopyReferencesFrom(prefabSlider);
+        Destroy(prefabSlider);
         // The GameObject name must equal the dictionary key, because Remove looks sliders up by
         // that name.
-        _slider.name = sliderNameFinal;
-        _slider.Show(icon, totalTime);
-        activeSliders.Add(sliderNameFinal, _slider);
+        slider.name = sliderNameFinal;
+        slider.Show(icon, totalTime);
+        activeSliders.Add(sliderNameFinal, slider);
 
-        OnGaugeActivated?.Invoke(_slider);
+        OnGaugeActivated?.Invoke(slider);
 
-        return _slider as T;
+        return slider;
     }
 
     /// <summary>

@@ -438,22 +438,22 @@ public class GenerationTestingV01game : MonoBehaviour
     /// </summary>
     private void AssignDoorsAndWindows(RoomData room)
     {
-        List<WallSpot> doorsToSpawn = new List<WallSpot>();
+        List<WallSpot> candidateSpots = new List<WallSpot>();
 
         for (int x = room.x; x < room.x + room.width; x++)
         {
             for (int z = room.z; z < room.z + room.height; z++)
             {
-                if (IsHallway(x, z + 1)) doorsToSpawn.Add(new WallSpot(x, z, Direction.North));
-                if (IsHallway(x, z - 1)) doorsToSpawn.Add(new WallSpot(x, z, Direction.South));
-                if (IsHallway(x + 1, z)) doorsToSpawn.Add(new WallSpot(x, z, Direction.East));
-                if (IsHallway(x - 1, z)) doorsToSpawn.Add(new WallSpot(x, z, Direction.West));
+                if (IsHallway(x, z + 1)) candidateSpots.Add(new WallSpot(x, z, Direction.North));
+                if (IsHallway(x, z - 1)) candidateSpots.Add(new WallSpot(x, z, Direction.South));
+                if (IsHallway(x + 1, z)) candidateSpots.Add(new WallSpot(x, z, Direction.East));
+                if (IsHallway(x - 1, z)) candidateSpots.Add(new WallSpot(x, z, Direction.West));
             }
         }
 
-        if (doorsToSpawn.Count == 0) return; 
+        if (candidateSpots.Count == 0) return; 
 
-        Shuffle(doorsToSpawn);
+        Shuffle(candidateSpots);
 
         // Door codes stored in doorGrid: 0 none, 1 blue, 2 faculty, 3 yellow, matching BuildWall.
         int doorTypeToSpawn = 1; 
@@ -482,7 +482,7 @@ public class GenerationTestingV01game : MonoBehaviour
         }
 
         List<WallSpot> acceptedDoors = new List<WallSpot>();
-        foreach (WallSpot spot in doorsToSpawn)
+        foreach (WallSpot spot in candidateSpots)
         {
             if (acceptedDoors.Count >= targetDoorCount) break;
 
@@ -505,7 +505,7 @@ public class GenerationTestingV01game : MonoBehaviour
         int targetWindowCount = Random.Range(1, 4); 
         int placedWindows = 0;
 
-        foreach (WallSpot spot in doorsToSpawn)
+        foreach (WallSpot spot in candidateSpots)
         {
             if (placedWindows >= targetWindowCount) break;
 
@@ -729,8 +729,7 @@ public class GenerationTestingV01game : MonoBehaviour
 
         Vector2Int c = cafeteria.Center;
         // One unit above the center tile of the cafeteria.
-        Vector3 spawn = new Vector3(c.x * TileSize, 1f, c.y * TileSize);
-        playerObject.transform.position = spawn;
+        playerObject.transform.position = new Vector3(c.x * TileSize, 1f, c.y * TileSize);
     }
 
     // ==========================================
@@ -813,8 +812,8 @@ public class GenerationTestingV01game : MonoBehaviour
         if (prefab == null) return null;
 
         // Plane primitives are centered on their position, so props land on tile centers.
-        Vector3 hallwayWorldPos = new Vector3(tile.x * TileSize, 0, tile.y * TileSize);
-        GameObject spawnedObj = Instantiate(prefab, hallwayWorldPos, Quaternion.identity);
+        Vector3 worldPos = new Vector3(tile.x * TileSize, 0, tile.y * TileSize);
+        GameObject spawnedObj = Instantiate(prefab, worldPos, Quaternion.identity);
         spawnedObj.name = propName;
         // Setting parent keeps the world position given at Instantiate.
         spawnedObj.transform.parent = propGroup;

@@ -145,8 +145,8 @@ public class HN_PickupScript : MonoBehaviour
 
         // The player must be within range of the item as well as aiming at it within the same
         // range.
-        float distListance = Vector3.Distance(transform.position, player.transform.position);
-        if (distListance > interactionRange) return;
+        float distanceToPlayer = Vector3.Distance(transform.position, player.transform.position);
+        if (distanceToPlayer > interactionRange) return;
 
         Ray ray = new Ray(mainCamera.transform.position, mainCamera.transform.forward);
         RaycastHit hit;

@@ -8,8 +8,8 @@ public static class Landevio
     /// </summary>
     public static T GetComponentByTag<T>(string tag) where T : Component
     {
-        GameObject obj = GameObject.FindWithTag(tag);
-        return obj != null ? obj.GetComponent<T>() : null;
+        GameObject taggedObject = GameObject.FindWithTag(tag);
+        return taggedObject != null ? taggedObject.GetComponent<T>() : null;
     }
 
     /// <summary>

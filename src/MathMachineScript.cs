@@ -187,11 +187,11 @@ public class MathMachineScript : MonoBehaviour
     /// </summary>
     private string GetJumbledString(int length)
     {
-        char[] random = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '#', '?', '!' };
+        char[] characters = new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '#', '?', '!' };
         string result = "";
         for (int i = 0; i < length; i++)
         {
-            result += random[Random.Range(0, random.Length)].ToString();
+            result += characters[Random.Range(0, characters.Length)].ToString();
         }
         return result;
     }
@@ -237,8 +237,7 @@ public class MathMachineScript : MonoBehaviour
         // No clip means no caption, because the duration comes from the clip length.
         if (CaptionManager.Instance != null && soundClip != null)
         {
-            float duration = soundClip.length;
-            CaptionManager.Instance.SpawnCaption(transform, captionContent, captionColor, duration);
+            CaptionManager.Instance.SpawnCaption(transform, captionContent, captionColor, soundClip.length);
         }
     }
 

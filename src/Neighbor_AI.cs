@@ -349,9 +349,9 @@ public class Neighbor_AI : MonoBehaviour
         NavMeshHit hit;
         // Picks a point within 30 of here, snapped to the nearest NavMesh within a further 30. If
         // nothing is found, the destination is unchanged.
-        Vector3 randomDirection = Random.insideUnitSphere * 30f + transform.position;
+        Vector3 randomPoint = Random.insideUnitSphere * 30f + transform.position;
 
-        if (NavMesh.SamplePosition(randomDirection, out hit, 30f, NavMesh.AllAreas))
+        if (NavMesh.SamplePosition(randomPoint, out hit, 30f, NavMesh.AllAreas))
         {
             agent.SetDestination(hit.position);
         }

@@ -57,8 +57,7 @@ public class OptionIndex : MonoBehaviour
 
                 var dropdown = GetComponent<TMP_Dropdown>();
                 // A missing key keeps the dropdown's current value.
-                int savedIndex = PlayerPrefs.GetInt(OptionName, dropdown.value);
-                dropdown.value = savedIndex;
+                dropdown.value = PlayerPrefs.GetInt(OptionName, dropdown.value);
                 dropdown.RefreshShownValue();
 
                 dropdown.onValueChanged.AddListener(ChangeOption);

@@ -66,8 +66,8 @@ public class ProjectileManager : MonoBehaviour
     /// back to these same base values.
     /// </summary>
     private static float currentBossSpeed = 17f;
-    private static float currentPlayWalkSpeed = 19f;
-    private static float currentPlayRunSpeed = 19f;
+    private static float currentPlayerWalkSpeed = 19f;
+    private static float currentPlayerRunSpeed = 19f;
     private static bool playerHasWeapon = false;
     private static bool bossLoopActive = false;
     private static bool isBossStunned = false;
@@ -82,8 +82,8 @@ public class ProjectileManager : MonoBehaviour
         isBossStunned = false;
         
         currentBossSpeed = 17f;
-        currentPlayWalkSpeed = 19f;
-        currentPlayRunSpeed = 19f;
+        currentPlayerWalkSpeed = 19f;
+        currentPlayerRunSpeed = 19f;
 
         myCollider = GetComponent<Collider>();
         myRenderers = GetComponentsInChildren<Renderer>();
@@ -327,8 +327,8 @@ public class ProjectileManager : MonoBehaviour
     void SetInitialChaseSpeeds()
     {
         currentBossSpeed = 17f;
-        currentPlayWalkSpeed = 19f;
-        currentPlayRunSpeed = 19f;
+        currentPlayerWalkSpeed = 19f;
+        currentPlayerRunSpeed = 19f;
         
         if (nullChaseBossScript != null)
         {
@@ -341,8 +341,8 @@ public class ProjectileManager : MonoBehaviour
         
         if (playerMovementScript != null)
         {
-            SetPrivateFloatDeep(playerMovementScript, "walkSpeed", currentPlayWalkSpeed);
-            SetPrivateFloatDeep(playerMovementScript, "runSpeed", currentPlayRunSpeed);
+            SetPrivateFloatDeep(playerMovementScript, "walkSpeed", currentPlayerWalkSpeed);
+            SetPrivateFloatDeep(playerMovementScript, "runSpeed", currentPlayerRunSpeed);
         }
         
         if (nullGameObject != null)
@@ -418,13 +418,13 @@ public class ProjectileManager : MonoBehaviour
         // Speeds rise on every hit. After 3 hits at the defaults, the boss is at 17 + 3×4.57 =
         // 30.71 and the player at 19 + 3×4.5 = 32.5.
         currentBossSpeed += bossSpeedIncreasePerHit;
-        currentPlayWalkSpeed += playerSpeedIncreasePerHit;
-        currentPlayRunSpeed += playerSpeedIncreasePerHit;
+        currentPlayerWalkSpeed += playerSpeedIncreasePerHit;
+        currentPlayerRunSpeed += playerSpeedIncreasePerHit;
 
         if (playerMovementScript != null)
         {
-            SetPrivateFloatDeep(playerMovementScript, "walkSpeed", currentPlayWalkSpeed);
-            SetPrivateFloatDeep(playerMovementScript, "runSpeed", currentPlayRunSpeed);
+            SetPrivateFloatDeep(playerMovementScript, "walkSpeed", currentPlayerWalkSpeed);
+            SetPrivateFloatDeep(playerMovementScript, "runSpeed", currentPlayerRunSpeed);
         }
 
         if (bossLoopAudioSource != null)
@@ -593,8 +593,7 @@ public class ProjectileManager : MonoBehaviour
                     object agentObj = field.GetValue(targetScript);
                     if (agentObj != null)
                     {
-                        System.Type agentType = agentObj.GetType();
-                        PropertyInfo speedProp = agentType.GetProperty("speed");
+                        PropertyInfo speedProp = agentObj.GetType().GetProperty("speed");
                         if (speedProp != null)
                         {
                             speedProp.SetValue(agentObj, newSpeed);

@@ -78,8 +78,8 @@ public static class Sych
     /// </summary>
     public static T GetComponentByTag<T>(string tag) where T : Component
     {
-        GameObject obj = GameObject.FindWithTag(tag);
-        return obj != null ? obj.GetComponent<T>() : null;
+        GameObject taggedObject = GameObject.FindWithTag(tag);
+        return taggedObject != null ? taggedObject.GetComponent<T>() : null;
     }
 
     public static bool IsWithinDistanceFrom(Transform target, Transform from, float distance)

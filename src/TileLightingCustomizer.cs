@@ -262,11 +262,8 @@ public class TileLightingCustomizer : MonoBehaviour
                     float time = Time.realtimeSinceStartup * ctrl.flickerSpeed + offset;
                     float wave = (Mathf.Sin(time * 2.0f) + Mathf.Sin(time * 4.7f) + Mathf.Sin(time * 9.3f) + Mathf.Sin(time * 17.1f)) / 4.0f;
                     
-                    float realisticMin = ctrl.flickerMinIntensity; 
-                    float realisticMax = ctrl.flickerMaxIntensity; 
-                    
                     float normalizedWave = (wave + 1f) * 0.5f; 
-                    precomputedIntensities[ctrl] = Mathf.Lerp(realisticMin, realisticMax, normalizedWave);
+                    precomputedIntensities[ctrl] = Mathf.Lerp(ctrl.flickerMinIntensity, ctrl.flickerMaxIntensity, normalizedWave);
                 }
             }
         }

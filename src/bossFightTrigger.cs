@@ -31,9 +31,9 @@ public class bossFightTrigger : MonoBehaviour
 
             if (extraObjectsToEnable != null)
             {
-                foreach (GameObject obj in extraObjectsToEnable)
+                foreach (GameObject extraObject in extraObjectsToEnable)
                 {
-                    if (obj != null) obj.SetActive(true);
+                    if (extraObject != null) extraObject.SetActive(true);
                 }
             }
 
