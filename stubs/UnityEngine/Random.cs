@@ -43,8 +43,7 @@ namespace UnityEngine
         // Both ends included.
         public static float Range(float minInclusive, float maxInclusive)
         {
-            float t = value;
-            return minInclusive + (maxInclusive - minInclusive) * t;
+            return minInclusive + (maxInclusive - minInclusive) * value;
         }
 
         // max excluded; when min > max the result lies in (max, min]; when equal, min.
