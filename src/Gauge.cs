@@ -29,7 +29,7 @@ public class Gauge : CircleSlider
     protected override void OnShow(Sprite iconSprite, float showTime)
     {
         if (GaugeAnimator != null)
-            GaugeAnimator?.Play(activateAnim);
+            GaugeAnimator.Play(activateAnim);
     }
 
     protected override bool OnHide()
