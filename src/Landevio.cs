@@ -3,13 +3,9 @@ using UnityEngine.AI;
 
 public static class Landevio
 {
-    /// <summary>
-    /// T on the first object with the tag, or null when there is no such object or component.
-    /// </summary>
     public static T GetComponentByTag<T>(string tag) where T : Component
     {
-        GameObject taggedObject = GameObject.FindWithTag(tag);
-        return taggedObject != null ? taggedObject.GetComponent<T>() : null;
+        return Sych.GetComponentByTag<T>(tag);
     }
 
     /// <summary>
